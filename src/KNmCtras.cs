@@ -57,6 +57,7 @@ namespace KNmCtrasBD
             // The service contract requires a session, so server-side state such as the login
             // belongs to this channel. Replacing it means logging in again.
             com = new ServiceWrapper<KNmCtrasBD.ServiceReference.IKNmCtrasWCF>(valueA, valueB).Channel;
+            ((IClientChannel)com).Faulted += OnChannelFaulted;
         }
 
         private void OnChannelFaulted(object sender, EventArgs e)
