@@ -220,14 +220,16 @@ namespace AppServer
             ErrorCount = 0;
             string errores = null;
             foreach (DataTable tabla in delta.Tables)
+            {
+                string[] columnas = new string[tabla.Columns.Count];
+                for (int i = 0; i < columnas.Length; i++)
+                    columnas[i] = tabla.Columns[i].ColumnName;
+                string sql = "INSERT OR REPLACE INTO " + ProviderName + " (" + string.Join(", ", columnas) + ") VALUES (" + string.Join(", ", Array.ConvertAll(columnas, c => "?")) + ")";
                 foreach (DataRow fila in tabla.Rows)
                 {
-                    string[] columnas = new string[tabla.Columns.Count];
-                    for (int i = 0; i < columnas.Length; i++)
-                        columnas[i] = tabla.Columns[i].ColumnName;
                     try
                     {
-                        Consultar("INSERT OR REPLACE INTO " + ProviderName + " (" + string.Join(", ", columnas) + ") VALUES (" + string.Join(", ", Array.ConvertAll(columnas, c => "?")) + ")", fila.ItemArray);
+                        Consultar(sql, fila.ItemArray);
                     }
                     catch (SqliteException e)
                     {
@@ -235,6 +237,7 @@ namespace AppServer
                         errores += e.Message + "\n";
                     }
                 }
+            }
             return errores;
         }
     }
