@@ -55,7 +55,10 @@ namespace KNmCtrasBD
             this.g_valueA = valueA;
             this.g_valueB = valueB;
             // The service contract requires a session, so server-side state such as the login
-            // belongs to this channel. Replacing it means logging in again.
+            // belongs to this channel. Replacing it means logging in again. A faulted channel is
+            // aborted to release it.
+            if (com != null && ((IClientChannel)com).State == CommunicationState.Faulted)
+                ((IClientChannel)com).Abort();
             com = new ServiceWrapper<KNmCtrasBD.ServiceReference.IKNmCtrasWCF>(valueA, valueB).Channel;
             ((IClientChannel)com).Faulted += OnChannelFaulted;
         }
@@ -93,9 +96,8 @@ namespace KNmCtrasBD
             }
             catch (TimeoutException e)
             {
-                InicializaServer();
-                object result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return result == null ? DBNull.Value : result;
+                // The server may have applied the delta before the timeout, so it is not sent again.
+                throw new COMException(e.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -526,12 +528,8 @@ namespace KNmCtrasBD
             }
             catch (TimeoutException e)
             {
-                this.InicializaServer();
-                object[] arrDataIN = (object[])pDataIN;
-                object[] arrDataOUT;
-                int result = com.EjecutarSQL(arrDataIN, out arrDataOUT, out pStError);
-                pDataOUT = arrDataOUT;
-                return result;
+                // The server may have run the statement before the timeout, so it is not run again.
+                throw new COMException(e.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {
@@ -548,7 +546,21 @@ namespace KNmCtrasBD
                 if (((IClientChannel)com).State == CommunicationState.Faulted)
                     ((IClientChannel)com).Abort();
                 else
-                    ((IClientChannel)com).Close();
+                {
+                    // Close also throws when the server can't be reached, and the channel is then aborted.
+                    try
+                    {
+                        ((IClientChannel)com).Close();
+                    }
+                    catch (CommunicationException)
+                    {
+                        ((IClientChannel)com).Abort();
+                    }
+                    catch (TimeoutException)
+                    {
+                        ((IClientChannel)com).Abort();
+                    }
+                }
             }
         }
     }

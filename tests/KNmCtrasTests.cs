@@ -4,6 +4,8 @@ using System.Runtime.Remoting;
 using System.Runtime.Remoting.Proxies;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
+using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace KNmCtrasBD.Tests
@@ -57,6 +59,39 @@ namespace KNmCtrasBD.Tests
         private ICommunicationObject Canal()
         {
             return (ICommunicationObject)typeof(KNmCtras).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(servidor);
+        }
+
+        /// <summary>
+        /// Faults the channel, as WCF does when its session is lost. Mono's WCF doesn't fault a
+        /// channel whose server goes away, so the test faults the channel behind the proxy itself.
+        /// </summary>
+        private void Fallar()
+        {
+            RealProxy proxy = RemotingServices.GetRealProxy(Canal());
+            object interno = proxy.GetType().GetField("channel", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(proxy);
+            interno.GetType().GetMethod("Fault", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(interno, null);
+        }
+
+        /// <summary>
+        /// Makes the call with a timeout of one second while another session keeps the server busy
+        /// for longer, checks that it reports the inactivity message, then logs in again once the
+        /// server is free.
+        /// </summary>
+        private void VencerElTiempo(Action llamada)
+        {
+            KNmCtras otro = new KNmCtras();
+            otro.Set_Appserver("localhost", Puerto);
+            object datos;
+            string error;
+            otro.ProgramLogin(new object[] { "ana", "clave1" }, out datos, out error);
+            Task lento = Task.Run(() => otro.Generic(new object[] { "WITH RECURSIVE c(n) AS (SELECT 1 UNION ALL SELECT n + 1 FROM c WHERE n < 20000000) SELECT count(*) FROM c" }, out datos));
+            Thread.Sleep(500);
+            ((IContextChannel)Canal()).OperationTimeout = TimeSpan.FromSeconds(1);
+            Assert.EndsWith(Inactividad, Assert.Throws<COMException>(llamada).Message);
+            lento.Wait();
+            otro.Dispose();
+            servidor.Set_Appserver("localhost", Puerto);
+            Ingresar("ana", "clave1");
         }
 
         [Fact]
@@ -120,7 +155,7 @@ namespace KNmCtrasBD.Tests
         }
 
         [Fact]
-        public void EjecutarSQL_DaLasFilasOElErrorDelSQL()
+        public void EjecutarSQL_DaLasFilasOElErrorDelSQLYNoLoRepiteSiVenceElTiempo()
         {
             Ingresar("ana", "clave1");
             Assert.Contains("<nombre>Jorge Díaz</nombre>", Sql("SELECT nombre FROM EMPLEADOS WHERE codigo = ?", "E02"));
@@ -128,6 +163,8 @@ namespace KNmCtrasBD.Tests
             string error;
             Assert.Equal(1, servidor.EjecutarSQL(new object[] { "SELEC mal" }, out datos, out error));
             Assert.Contains("syntax error", error);
+            VencerElTiempo(() => servidor.EjecutarSQL(new object[] { "INSERT INTO SALIDAS (usuario, programa) VALUES (?, ?)", "ana", "SQL" }, out datos, out error));
+            Assert.Contains("<n>1</n>", Sql("SELECT count(*) AS n FROM SALIDAS WHERE programa = ?", "SQL"));
         }
 
         [Fact]
@@ -154,7 +191,7 @@ namespace KNmCtrasBD.Tests
         }
 
         [Fact]
-        public void AS_ApplyUpdates_EscribeLasFilas()
+        public void AS_ApplyUpdates_EscribeLasFilasUnaVezAunqueVenzaElTiempo()
         {
             Ingresar("ana", "clave1");
             int errores;
@@ -164,6 +201,9 @@ namespace KNmCtrasBD.Tests
             int registros;
             object parametros = new object[] { "E09" };
             Assert.Contains("Nuevo", (string)servidor.AS_GetRecords("EMPLEADOS", -1, out registros, 0, "SELECT * FROM EMPLEADOS WHERE codigo = ?", ref parametros, ref owner));
+            delta = "<DocumentElement><SALIDAS><usuario>ana</usuario><programa>DELTA</programa></SALIDAS></DocumentElement>";
+            VencerElTiempo(() => servidor.AS_ApplyUpdates("SALIDAS", delta, -1, out errores, ref owner));
+            Assert.Contains("<n>1</n>", Sql("SELECT count(*) AS n FROM SALIDAS WHERE programa = ?", "DELTA"));
         }
 
         [Fact]
@@ -194,11 +234,7 @@ namespace KNmCtrasBD.Tests
             Assert.Equal(CommunicationState.Closed, canal.State);
             servidor.Set_Appserver("localhost", Puerto);
             canal = Canal();
-            // Mono's WCF doesn't fault a channel whose server goes away, so the test faults the
-            // channel behind the proxy itself.
-            RealProxy proxy = RemotingServices.GetRealProxy(canal);
-            object interno = proxy.GetType().GetField("channel", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(proxy);
-            interno.GetType().GetMethod("Fault", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(interno, null);
+            Fallar();
             Assert.Equal(CommunicationState.Faulted, canal.State);
             servidor.Dispose();
             Assert.Equal(CommunicationState.Closed, canal.State);
@@ -215,6 +251,7 @@ namespace KNmCtrasBD.Tests
         {
             Ingresar("ana", "clave1");
             Reabrir();
+            Fallar();
             Assert.Contains("Jorge Díaz", Sql("SELECT nombre FROM EMPLEADOS WHERE codigo = ?", "E02"));
             Reabrir();
             int registros;
@@ -235,6 +272,7 @@ namespace KNmCtrasBD.Tests
             Ingresar("luis", "clave2");
             Sql("UPDATE USUARIOS SET clave = ? WHERE usuario = ?", "otra", "luis");
             Reabrir();
+            Fallar();
             object datos;
             string error;
             Assert.Equal("Usuario o clave no válidos", Assert.Throws<COMException>(() => servidor.EjecutarSQL(new object[] { "SELECT 1" }, out datos, out error)).Message);
