@@ -17,7 +17,7 @@ namespace KNmCtrasBD
         /// User-facing text sent to the COM caller in place of the WCF message when a call times
         /// out or the connection fails without an automatic retry.
         /// </summary>
-        private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        private string MensajeInactividad = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
         private KNmCtrasBD.ServiceReference.IKNmCtrasWCF com;
         /// <summary>
         /// The login input and the two Set_Appserver arguments are cached so InicializaServer can
@@ -97,7 +97,7 @@ namespace KNmCtrasBD
             catch (TimeoutException e)
             {
                 // The server may have applied the delta before the timeout, so it is not sent again.
-                throw new COMException(e.GetType().FullName + Message);
+                throw new COMException(e.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -181,7 +181,7 @@ namespace KNmCtrasBD
             {
                 // Only connection drops are retried in this method. Timeouts go straight to the
                 // caller with the fixed inactivity message.
-                throw new COMException(e.GetType().FullName + Message);
+                throw new COMException(e.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -206,7 +206,7 @@ namespace KNmCtrasBD
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + Message);
+                throw new COMException(e.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -231,7 +231,7 @@ namespace KNmCtrasBD
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + Message);
+                throw new COMException(e.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -256,7 +256,7 @@ namespace KNmCtrasBD
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + Message);
+                throw new COMException(e.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -283,7 +283,7 @@ namespace KNmCtrasBD
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + Message);
+                throw new COMException(e.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -361,11 +361,11 @@ namespace KNmCtrasBD
             {
                 // Neither failure triggers a reconnect here. Both report the fixed inactivity
                 // message.
-                throw new COMException(e.GetType().FullName + Message);
+                throw new COMException(e.GetType().FullName + MensajeInactividad);
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + Message);
+                throw new COMException(e.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -387,11 +387,11 @@ namespace KNmCtrasBD
             {
                 // Two spaces separate the exception type name from the text in this and the
                 // following methods.
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -411,11 +411,11 @@ namespace KNmCtrasBD
             }
             catch (CommunicationException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -438,11 +438,11 @@ namespace KNmCtrasBD
             }
             catch (CommunicationException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -464,11 +464,11 @@ namespace KNmCtrasBD
             }
             catch (CommunicationException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -489,11 +489,11 @@ namespace KNmCtrasBD
             }
             catch (CommunicationException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -529,7 +529,7 @@ namespace KNmCtrasBD
             catch (TimeoutException e)
             {
                 // The server may have run the statement before the timeout, so it is not run again.
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception ex)
             {
