@@ -12,6 +12,7 @@ namespace KNmCtrasBD
     {
         /// <summary>
         /// Must be called before any other member, since every member uses the channel it creates.
+        /// valueA is the application server's host and valueB its port.
         /// </summary>
         void Set_Appserver(string valueA, string valueB);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);

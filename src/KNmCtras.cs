@@ -27,8 +27,8 @@ namespace KNmCtrasBD
         private object g_data_out;
         private string g_Txterror;
 
-        private string g_valueA;
-        private string g_valueB;
+        private string g_servidor;
+        private string g_puerto;
 
         public KNmCtras()
         {
@@ -43,7 +43,7 @@ namespace KNmCtrasBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(this.g_valueA ,this.g_valueB);
+            Set_Appserver(this.g_servidor ,this.g_puerto);
             if (this.ProgramLogin(this.g_data_in, out this.g_data_out, out this.g_Txterror) == 1)
             {
                 throw new COMException(this.g_Txterror);
@@ -52,8 +52,8 @@ namespace KNmCtrasBD
         //Procedimiento propio
         public void Set_Appserver(string valueA, string valueB)
         {
-            this.g_valueA = valueA;
-            this.g_valueB = valueB;
+            this.g_servidor = valueA;
+            this.g_puerto = valueB;
             // The service contract requires a session, so server-side state such as the login
             // belongs to this channel. Replacing it means logging in again. A faulted channel is
             // aborted to release it.
