@@ -113,7 +113,7 @@ namespace KNmCtrasBD
             if (CommandText == null) CommandText = "";
             if (Params is DBNull) Params = "";
             object[] arrParams;
-            if (Params is object[] && !(Params is DBNull))
+            if (Params is object[])
                 arrParams = (object[])Params;
             else
             {
@@ -455,8 +455,7 @@ namespace KNmCtrasBD
             try
             {
                 object[] arrDataIN = (object[])pDataIN;
-                int result = com.GenerarRMT(arrDataIN);
-                return result;
+                return com.GenerarRMT(arrDataIN);
             }
             catch (FaultException e)
             {
